@@ -71,6 +71,8 @@ namespace txtTobin
     {
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 106)]
         public byte[] switch_source;       //106
+
+        public AppSwitch() { switch_source = new byte[106]; }
     };
 
     //mcu 主机交互转换包
