@@ -497,7 +497,7 @@ namespace txtTobin
         {
             //创建
 
-            FileStream fileStream = new FileStream(path, FileMode.OpenOrCreate);
+            FileStream fileStream = new FileStream(path, FileMode.Create);
 
             // Writing a byte array ignores the encoding; frames go out as raw bytes, back to back,
             // header frame first.
@@ -948,10 +948,9 @@ namespace txtTobin
                         goto Lerror;
                     }
                 }
-                // Only prompt mode sets the cache address; config mode leaves it at 0 in the
-                // header frame.
-                bin_fw_Data.app_cache_addr = AppStartCacheAddr;
             }
+
+            bin_fw_Data.app_cache_addr = AppStartCacheAddr;
 
             Console.Write("开始进行格式转化，请稍等...\r\n");
             if (ps.SaveAndSwitch(bin_fw_Data) >= 0)

@@ -21,6 +21,11 @@ public class ProgramTests
         File.WriteAllBytes(Path.Combine(Dir, "fw.bin"), Image);
         File.WriteAllText(Path.Combine(Dir, "cfg.txt"), "SOFT_VERSION(0x12)\nMACHINE_TYPE(0x0102)\nBOARD_TYPE(0x03)\n");
         File.WriteAllText(Path.Combine(Dir, "bad.txt"), "SOFT_VERSION(0xZZ)\n");
+        return RunMain(input, args);
+    }
+
+    static string RunMain(string input, params string[] args)
+    {
         Directory.SetCurrentDirectory(Dir);
         StringWriter output = new StringWriter();
         Console.SetOut(output);
@@ -43,6 +48,7 @@ public class ProgramTests
 
         byte[] header = package.Take(106).ToArray();
         Assert.Equal(new byte[] { 0, 0, 4, 0, 3, 0x12, 0xED, 0, 0xFF }, header.Take(9));
+        Assert.Equal(0x08009000u, BitConverter.ToUInt32(header, 9));
         Assert.Equal(DateTime.Now.Year, BitConverter.ToUInt16(header, 17));
         Assert.Equal(new byte[] { 0x01, 0x02, 0x03 }, header.Skip(89).Take(3));
         AssertCrc16(header);
@@ -63,6 +69,15 @@ public class ProgramTests
     {
         Assert.Contains("转化完成", Run("12\n0102\n03\nfw.bin\n"));
         Assert.Equal(0x08009000u, BitConverter.ToUInt32(Package(), 9));
+    }
+
+    [Fact]
+    public void SecondSmallerConversionLeavesNoStaleFrames()
+    {
+        Run("", "cfg.txt", "fw.bin");
+        File.WriteAllBytes(Path.Combine(Dir, "fw.bin"), Image.Take(150).ToArray());
+        Assert.Contains("升级大小：318字节", RunMain("", "cfg.txt", "fw.bin"));
+        Assert.Equal(318, Package().Length);
     }
 
     [Fact]
