@@ -53,10 +53,9 @@ namespace txtTobin
             
 
         /// <summary>
-        /// ByValArray on a string field is not a valid marshalling pairing; the 64-byte size
-        /// matches the app version area in the header frame.
+        /// The 64-byte size matches the app version area in the header frame.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]    //扩展ASII 字符类型
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]    //扩展ASII 字符类型
         public string app_version;   //64 应用软件的一段版本信息 
 
         public short machine_type;  //2 针对某个机型

@@ -517,11 +517,9 @@ namespace txtTobin
         public int ReadBinAndSwitch(bin_fw fw_info, string patch, string save_path)
         {
             int SourcePos = 0;
-            // Holds every data byte for the whole-image CRC32; the buffer is 65536 bytes and the
-            // index is a UInt16, so images above 64 KiB (after padding to whole frames) do not
-            // fit.
-            byte[] firware_src = new byte[65536];//保存总数据，用于总数据校验。
-            UInt16 firware_src_index = 0; 
+            // Holds every data byte, padded to whole frames, for the whole-image CRC32.
+            byte[] firware_src = new byte[new FileInfo(patch).Length + SourceMaxLen];//保存总数据，用于总数据校验。
+            int firware_src_index = 0; 
             byte[] Source;
 
             FileStream fs = new FileStream(patch, FileMode.Open);
@@ -582,7 +580,7 @@ namespace txtTobin
 
                     // The CRC32 covers the padded data, not the raw file: a 250-byte image is
                     // summed as 300 bytes, with 50 trailing 0xFF bytes.
-                    UInt32 crc32 = ALLCRC.CRC32Software(firware_src, (UInt16)firware_src_index);
+                    UInt32 crc32 = ALLCRC.CRC32Software(firware_src, firware_src_index);
 
                     ListSwitchPkg[0].switch_source[SourcePos++] = (byte)(crc32 & 0xFF);
                     ListSwitchPkg[0].switch_source[SourcePos++] = (byte)(crc32 >> 8 & 0xFF);
@@ -631,6 +629,7 @@ namespace txtTobin
                     // Package size is the frame count times 106; for a 250-byte image that is 4
                     // frames, or 424 bytes.
                     total_firware_length = (fw_bao_index) * 106;
+                    d.Close();
                     return 0;
                 }
 
@@ -697,7 +696,7 @@ namespace txtTobin
 
             // This value is replaced by the line below; the output name is the part before the
             // first ".bin", then "_", the version and ".mcu".
-            save_name = temp.Insert(temp.LastIndexOf('.'), "_" + fw_info.app_ver);
+            save_name = temp.Insert(temp.LastIndexOf('.') < 0 ? temp.Length : temp.LastIndexOf('.'), "_" + fw_info.app_ver);
             //加上版本号
 
             save_name = list_nodes[0] + "_" + fw_info.app_ver + ".mcu";
@@ -808,7 +807,7 @@ namespace txtTobin
                 //判断固件路径是否正确
                 if (File.Exists(args_list[1]))
                 {
-                    bin_fw_Data.bin_file_name = args_list[1];
+                    bin_fw_Data.bin_file_name = Path.GetRelativePath(current_path, args_list[1]);
                 }
                 else                                    //如果是有可能出现错误，退出程序
                 {
@@ -819,8 +818,8 @@ namespace txtTobin
 
                 // The "0x" prefix is removed before the hex check; byte.Parse then throws for
                 // values above FF.
-                string soft_version = getKeyWord(config_file_path, soft_version_key).Replace("0x", "").Replace("0X", "").Trim(' ');
-                if (IsIllegalHexadecimal(soft_version) == false)
+                string soft_version = (getKeyWord(config_file_path, soft_version_key) ?? "").Replace("0x", "").Replace("0X", "").Trim(' ');
+                if (soft_version != "" && IsIllegalHexadecimal(soft_version) == false)
                 {
                     bin_fw_Data.soft_ver = byte.Parse(soft_version, System.Globalization.NumberStyles.HexNumber);
                     bin_fw_Data.app_ver = soft_version;
@@ -832,8 +831,8 @@ namespace txtTobin
                     goto Lerror;
                 }
 
-                string machine_type = getKeyWord(config_file_path, machine_type_key).Replace("0x", "").Replace("0X", "").Trim(' ');
-                if (IsIllegalHexadecimal(machine_type) == false)
+                string machine_type = (getKeyWord(config_file_path, machine_type_key) ?? "").Replace("0x", "").Replace("0X", "").Trim(' ');
+                if (machine_type != "" && IsIllegalHexadecimal(machine_type) == false)
                 {
                     bin_fw_Data.machine_type =Int16.Parse(machine_type, System.Globalization.NumberStyles.HexNumber);
                     Console.Write("机器种类码：\t" + machine_type + "\r\n");
@@ -844,8 +843,8 @@ namespace txtTobin
                     goto Lerror;
                 }
 
-                string board_type = getKeyWord(config_file_path, board_type_key).Replace("0x", "").Replace("0X", "").Trim(' ');
-                if (IsIllegalHexadecimal(board_type) == false)
+                string board_type = (getKeyWord(config_file_path, board_type_key) ?? "").Replace("0x", "").Replace("0X", "").Trim(' ');
+                if (board_type != "" && IsIllegalHexadecimal(board_type) == false)
                 {
                     bin_fw_Data.board_type = byte.Parse(board_type, System.Globalization.NumberStyles.HexNumber);
                     Console.Write("板 卡 类 型：\t" + board_type + "\r\n");
@@ -874,7 +873,7 @@ namespace txtTobin
                 {
                     // Length limits of 2 or 4 hex digits are what keep values inside the target
                     // types; the 0xEFFF test only tightens the 4-digit case.
-                    if ((Convert.ToUInt32(Data, 16) < 0xEFFF) && (Data.Length <= 2))
+                    if (IsIllegalHexadecimal(Data) == false && (Convert.ToUInt32(Data, 16) < 0xEFFF) && (Data.Length <= 2))
                     {
                         bin_fw_Data.soft_ver = byte.Parse(Data, System.Globalization.NumberStyles.HexNumber);
                         bin_fw_Data.app_ver = Data;
@@ -894,7 +893,7 @@ namespace txtTobin
                 else
                 {
 
-                    if ((Convert.ToUInt32(Data, 16) < 0xEFFF) && (Data.Length <= 4))
+                    if (IsIllegalHexadecimal(Data) == false && (Convert.ToUInt32(Data, 16) < 0xEFFF) && (Data.Length <= 4))
                     {
                         //确认显示范围
                         bin_fw_Data.machine_type = Int16.Parse(Data, System.Globalization.NumberStyles.HexNumber);
@@ -907,46 +906,43 @@ namespace txtTobin
 
                 Console.Write("请输入板卡类型号(HEX): ");
                 Data = Console.ReadLine();
-                // An empty or bad board type only prints a message and goes on with board type 0.
-                if (Data == "")
+                // An empty board type is asked for again; a bad one only prints a message and goes
+                // on with board type 0.
+                while (Data == "")
                 {
                     Console.Write("输入的板卡类型无效，请重新输入！\r\n");
                     Console.Write("请输入板卡类型号(HEX): ");
+                    Data = Console.ReadLine();
+                }
+                if (IsIllegalHexadecimal(Data) == false && (Convert.ToUInt32(Data, 16) < 0xEFFF) && (Data.Length <= 2))
+                {
+                    bin_fw_Data.board_type = byte.Parse(Data, System.Globalization.NumberStyles.HexNumber);
                 }
                 else
                 {
-                    if ((Convert.ToUInt32(Data, 16) < 0xEFFF) && (Data.Length <= 2))
-                    {
-                        bin_fw_Data.board_type = byte.Parse(Data, System.Globalization.NumberStyles.HexNumber);
-                    }
-                    else
-                    {
-                        Console.Write("输入数据错误！\r\n");
-                    }
+                    Console.Write("输入数据错误！\r\n");
                 }
 
                 Console.Write("请输入固件名称(xxx.bin):");
                 Data = Console.ReadLine();
-                if (Data == "")
+                while (Data == "")
                 {
                     Console.Write("请输入固件名称(xxx.bin):");
+                    Data = Console.ReadLine();
+                }
+                if (Data.Length <= 16)
+                {
+                    string file_type = System.IO.Path.GetExtension(Data);
+                    if (!string.Equals(file_type, ".bin"))
+                    {
+                        Console.Write("输入固件名称应为： xxxx.bin\n");
+                        goto Lerror;
+                    }
+                    bin_fw_Data.bin_file_name = Data.Trim('\r').Trim('\n');
                 }
                 else
                 {
-                    if (Data.Length <= 16)
-                    {
-                        string file_type = System.IO.Path.GetExtension(Data);
-                        if (!string.Equals(file_type, ".bin"))
-                        {
-                            Console.Write("输入固件名称应为： xxxx.bin\n");
-                            goto Lerror;
-                        }
-                        bin_fw_Data.bin_file_name = Data.Trim('\r').Trim('\n');
-                    }
-                    else
-                    {
-                        goto Lerror;
-                    }
+                    goto Lerror;
                 }
             }
 

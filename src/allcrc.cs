@@ -44,7 +44,7 @@ namespace txtTobin
         /// <param name="data">数据</param>
         /// <param name="length">参与校验的长度</param>
         /// <returns>CRC32</returns>
-        public UInt32 CRC32Software(byte[] data, UInt16 length)
+        public UInt32 CRC32Software(byte[] data, int length)
         {
             UInt32 crc = 0xFFFFFFFF;
             for (int i = 0; i < length; i++)

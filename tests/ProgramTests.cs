@@ -62,6 +62,14 @@ public class ProgramTests
             Assert.Equal(padded.Skip((k - 1) * 100).Take(100), frame.Skip(4).Take(100));
             AssertCrc16(frame);
         }
+
+        byte[] large = Enumerable.Range(0, 65550).Select(i => (byte)(i % 251)).ToArray();
+        string other = Directory.CreateDirectory(Path.Combine(Dir, "other")).FullName;
+        File.WriteAllBytes(Path.Combine(other, "fw.bin"), large);
+        Assert.Contains("转化完成", RunMain("", "cfg.txt", Path.Combine(other, "fw.bin")));
+        byte[] largePadded = large.Concat(Enumerable.Repeat((byte)0xFF, 50)).ToArray();
+        byte[] largePackage = File.ReadAllBytes(Path.Combine(other, "fw_12.mcu"));
+        Assert.Equal(Crc.CRC32Software(largePadded, largePadded.Length), BitConverter.ToUInt32(largePackage, 13));
     }
 
     [Fact]
