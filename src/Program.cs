@@ -609,7 +609,7 @@ namespace txtTobin
                     ListSwitchPkg[0].switch_source[SourcePos++] = (byte)(fw_info.board_type & 0xFF);
 
                     // 补齐到CRC计算长度
-                    int dx1 = (104 - SourcePos);
+                    int dx1 = (FwFrameCrcLen - SourcePos);
                     for (int i = 0; i < dx1; i++)
                     {
                         ListSwitchPkg[0].switch_source[SourcePos++] = 0;
@@ -617,7 +617,7 @@ namespace txtTobin
 
                     // The header frame's CRC16 covers bytes 0 to 103, including the zero padding,
                     // and goes low byte first into bytes 104 and 105.
-                    crc= ALLCRC16.crc16_ccitt(ListSwitchPkg[0].switch_source, 104);
+                    crc= ALLCRC16.crc16_ccitt(ListSwitchPkg[0].switch_source, FwFrameCrcLen);
 
                     ListSwitchPkg[0].switch_source[SourcePos++] = (byte)(crc & 0xFF);
                     ListSwitchPkg[0].switch_source[SourcePos++] = (byte)((crc >> 8) & 0xFF);
@@ -628,7 +628,7 @@ namespace txtTobin
                    
                     // Package size is the frame count times 106; for a 250-byte image that is 4
                     // frames, or 424 bytes.
-                    total_firware_length = (fw_bao_index) * 106;
+                    total_firware_length = fw_bao_index * FwFrameMaxLen;
                     d.Close();
                     return 0;
                 }
@@ -662,7 +662,7 @@ namespace txtTobin
                 }
                 ushort crc16;
                 allcrc crc_16 = new allcrc();
-                crc16 = crc_16.crc16_ccitt(sourcepkg.switch_source, 104);
+                crc16 = crc_16.crc16_ccitt(sourcepkg.switch_source, FwFrameCrcLen);
                 sourcepkg.switch_source[SourcePos++] = (byte)(crc16 & 0xFF);
                 sourcepkg.switch_source[SourcePos++] = (byte)(crc16 >> 8 & 0xFF);
 
