@@ -527,9 +527,6 @@ namespace txtTobin
 
             BinaryReader d = new BinaryReader(fs);
 
-            //获取文件大小
-            int flie_size = (int)fs.Length;            //B
-
             //主包用来填写总包头
             AppSwitch sourcepkg_main = new AppSwitch();
             Array.Clear(sourcepkg_main.switch_source, 0, FwFrameMaxLen);
@@ -555,7 +552,6 @@ namespace txtTobin
                 {
 
                     ushort crc;
-                    allcrc ALLCRC16 = new allcrc();
 
                     //这是个头包，单独发送，不需要统计CRC
                     ListSwitchPkg[0].switch_source[SourcePos++] = 00;
@@ -617,7 +613,7 @@ namespace txtTobin
 
                     // The header frame's CRC16 covers bytes 0 to 103, including the zero padding,
                     // and goes low byte first into bytes 104 and 105.
-                    crc= ALLCRC16.crc16_ccitt(ListSwitchPkg[0].switch_source, FwFrameCrcLen);
+                    crc= ALLCRC.crc16_ccitt(ListSwitchPkg[0].switch_source, FwFrameCrcLen);
 
                     ListSwitchPkg[0].switch_source[SourcePos++] = (byte)(crc & 0xFF);
                     ListSwitchPkg[0].switch_source[SourcePos++] = (byte)((crc >> 8) & 0xFF);
@@ -661,8 +657,7 @@ namespace txtTobin
                     }
                 }
                 ushort crc16;
-                allcrc crc_16 = new allcrc();
-                crc16 = crc_16.crc16_ccitt(sourcepkg.switch_source, FwFrameCrcLen);
+                crc16 = ALLCRC.crc16_ccitt(sourcepkg.switch_source, FwFrameCrcLen);
                 sourcepkg.switch_source[SourcePos++] = (byte)(crc16 & 0xFF);
                 sourcepkg.switch_source[SourcePos++] = (byte)(crc16 >> 8 & 0xFF);
 
