@@ -514,18 +514,18 @@ namespace txtTobin
         }
 
         //读出bin文件，并且转化成switch格式
-        public int ReadBinAndSwitch(bin_fw fw_info, string patch, string save_path)
+        public int ReadBinAndSwitch(bin_fw fw_info, string bin_path, string save_path)
         {
             int SourcePos = 0;
             // Holds every data byte, padded to whole frames, for the whole-image CRC32.
-            byte[] firware_src = new byte[new FileInfo(patch).Length + SourceMaxLen];//保存总数据，用于总数据校验。
+            byte[] firware_src = new byte[new FileInfo(bin_path).Length + SourceMaxLen];//保存总数据，用于总数据校验。
             int firware_src_index = 0; 
             byte[] Source;
 
-            FileStream fs = new FileStream(patch, FileMode.Open);
+            FileStream fs = new FileStream(bin_path, FileMode.Open);
 
 
-            BinaryReader d = new BinaryReader(fs);
+            BinaryReader binaryReader = new BinaryReader(fs);
 
             //主包用来填写总包头
             AppSwitch sourcepkg_main = new AppSwitch();
@@ -546,7 +546,7 @@ namespace txtTobin
                 // Each pass reads at most 100 bytes; an empty read means end of file and triggers
                 // the header frame and the write, so the loop's own exit condition is never the
                 // path that returns.
-                Source = d.ReadBytes(SourceMaxLen);
+                Source = binaryReader.ReadBytes(SourceMaxLen);
 
                 if (Source.Length == 0)
                 {
@@ -625,7 +625,7 @@ namespace txtTobin
                     // Package size is the frame count times 106; for a 250-byte image that is 4
                     // frames, or 424 bytes.
                     total_firware_length = fw_bao_index * FwFrameMaxLen;
-                    d.Close();
+                    binaryReader.Close();
                     return 0;
                 }
 
@@ -671,8 +671,8 @@ namespace txtTobin
 
         public int SaveAndSwitch(bin_fw fw_info)
         {
-            string txttest_file;
-            string saveBina_path;
+            string bin_file_path;
+            string save_path;
             string save_name;
 
             //判断固件是否存在
@@ -697,13 +697,13 @@ namespace txtTobin
             save_name = list_nodes[0] + "_" + fw_info.app_ver + ".mcu";
 
             //拼接文件名
-            saveBina_path = System.AppDomain.CurrentDomain.BaseDirectory + save_name;           //destination file
-            txttest_file = System.AppDomain.CurrentDomain.BaseDirectory + fw_info.bin_file_name;   //bin file
+            save_path = System.AppDomain.CurrentDomain.BaseDirectory + save_name;           //destination file
+            bin_file_path = System.AppDomain.CurrentDomain.BaseDirectory + fw_info.bin_file_name;   //bin file
 
             update_firware_name = save_name;
-            update_firware_path = saveBina_path;
+            update_firware_path = save_path;
 
-            if(ReadBinAndSwitch(fw_info, txttest_file,saveBina_path) != 0)
+            if(ReadBinAndSwitch(fw_info, bin_file_path,save_path) != 0)
             {
                 Console.Write("格式转化错误！！\r\n");
                 return -1;
