@@ -671,7 +671,7 @@ namespace txtTobin
 
         public int SaveAndSwitch(bin_fw fw_info)
         {
-            string bin_file_path;
+            string bin_path;
             string save_path;
             string save_name;
 
@@ -698,12 +698,12 @@ namespace txtTobin
 
             //拼接文件名
             save_path = System.AppDomain.CurrentDomain.BaseDirectory + save_name;           //destination file
-            bin_file_path = System.AppDomain.CurrentDomain.BaseDirectory + fw_info.bin_file_name;   //bin file
+            bin_path = System.AppDomain.CurrentDomain.BaseDirectory + fw_info.bin_file_name;   //bin file
 
             update_firware_name = save_name;
             update_firware_path = save_path;
 
-            if(ReadBinAndSwitch(fw_info, bin_file_path,save_path) != 0)
+            if(ReadBinAndSwitch(fw_info, bin_path,save_path) != 0)
             {
                 Console.Write("格式转化错误！！\r\n");
                 return -1;
